@@ -183,7 +183,7 @@ namespace LRC {
         }
 
         public TimeSpan PositionInTimeForTick(int tick) {
-            return PositionInTime;
+            return new TimeSpan(tick * 10000L);
         }
 
         public int GetDeltaTime() {

@@ -107,6 +107,7 @@ namespace LRC {
             // Saves the current folder on the Intent so the caller can reopen it at the same
             // place.
             Intent.PutExtra("StartPath", directory.FullName);
+            AddUpDir(directory.Parent?.FullName);
             foreach (var d in dirinfo) {
                 AddDir(d.FullName, d.Name);
             }
