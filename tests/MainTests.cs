@@ -27,6 +27,10 @@ namespace LRC.Tests {
             lyrics.PerformClick();
             Thread.Sleep(400);
             Assert.True(lyrics.SelectionStart >= 10 && time.Text.StartsWith("0:02."), time.Text);
+            // At the end the lyrics go back to the start, so playing again follows them from there.
+            Thread.Sleep(800);
+            Make.Tap(main, Resource.Id.buttonplay);
+            Make.Until(() => lyrics.SelectionStart < 10);
         }
 
         [Fact]

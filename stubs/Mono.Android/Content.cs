@@ -4,7 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
+using Android.Support.V4.App;
 using Android.Util;
 
 namespace Java.Lang {
@@ -139,9 +141,8 @@ namespace Android.Support.V4.App {
 
 namespace Android.Support.V4.Content {
     public class ContextCompat {
-        public static Permission CheckSelfPermission(Android.Content.Context context, string permission) {
-            lock (Android.Support.V4.App.ActivityCompat.granted)
-                return Android.Support.V4.App.ActivityCompat.granted.Contains(permission) ? Permission.Granted : Permission.Denied;
+        public static Permission CheckSelfPermission(Context context, string permission) {
+            lock (ActivityCompat.granted) return ActivityCompat.granted.Contains(permission) ? Permission.Granted : Permission.Denied;
         }
     }
 }
