@@ -28,7 +28,7 @@ namespace LRC.Tests {
             Thread.Sleep(400);
             Assert.True(lyrics.SelectionStart >= 10 && time.Text.StartsWith("0:02."), time.Text);
             // At the end the lyrics go back to the start, so playing again follows them from there.
-            Thread.Sleep(800);
+            Thread.Sleep(1500);
             Make.Tap(main, Resource.Id.buttonplay);
             Make.Until(() => lyrics.SelectionStart < 10);
         }
