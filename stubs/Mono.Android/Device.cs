@@ -68,8 +68,9 @@ namespace Android.Runtime {
                 Console.WriteLine("== " + top.GetType().Name);
                 int n = 0;
                 foreach (var v in top.content.Tree(true)) {
-                    var s = (v as TextView)?.Text ?? "";
-                    if (s == "" && (v as TextView)?.Hint != null) s = "(" + ((TextView)v).Hint + ")";
+                    var t = v as TextView;
+                    var s = t?.Text ?? "";
+                    if (s == "" && t?.Hint != null) s = "(" + t.Hint + ")";
                     if (v is EditText e) s = s.Insert(Math.Min(e.SelectionStart, s.Length), "|");
                     Console.WriteLine(n++ + " " + v.GetType().Name + " " + top.ResourceName("Id", v.Id) + " " + s.Replace("\r\n", "\\n").Replace("\n", "\\n"));
                 }
