@@ -28,7 +28,7 @@ namespace LRC {
 
                 // When the file has no readable tags, view stays null and the screen is left
                 // empty.
-                if (tagfile?.Tag == null) return;
+                if (tagfile?.Tag == null) { layout.AddView(this); return; }
                 view = new LinearLayout(context) {
                     Orientation = Orientation.Vertical,
                 };
@@ -66,8 +66,8 @@ namespace LRC {
                 view.AddView(new TextView(context) {
                     Text = "ARTISTS :",
                 });
-                // Each artist goes on its own line, and Save splits the text on "\r\n" to get them
-                // back.
+                // Each artist goes on its own line, and Save splits the text on line breaks to get
+                // them back.
                 view.AddView(new EditText(Context) {
                     Text = string.Join("\r\n", tagfile.Tag.AlbumArtists),
                 });
@@ -115,7 +115,7 @@ namespace LRC {
         public void Save() {
             try {
                 tagfile.Tag.Title = ((TextView)view.GetChildAt(3)).Text;
-                tagfile.Tag.AlbumArtists = ((TextView)view.GetChildAt(5)).Text.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+                tagfile.Tag.AlbumArtists = ((TextView)view.GetChildAt(5)).Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 tagfile.Tag.Album = ((TextView)view.GetChildAt(7)).Text;
                 tagfile.Tag.Comment = ((TextView)view.GetChildAt(9)).Text;
                 tagfile.Tag.Copyright = ((TextView)view.GetChildAt(11)).Text;

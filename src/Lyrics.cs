@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Debug = System.Diagnostics.Debug;
 
 namespace LRC {
@@ -61,7 +62,7 @@ namespace LRC {
                     } else {
                         // Dividing TimeSpan ticks by 10000 gives milliseconds, so "[01:02.3]"
                         // becomes 62300.
-                        s = new Syllable((int)(TimeSpan.ParseExact(textline.Substring(1, p - 1), new string[] { "m\\:ss\\.f", "mm\\:ss\\.f", "mm\\:ss\\.ff", "mm\\:ss", "m\\:ss" }, System.Globalization.CultureInfo.InvariantCulture).Ticks / 10000));
+                        s = new Syllable((int)(TimeSpan.ParseExact(textline.Substring(1, p - 1), new string[] { "m\\:ss\\.f", "mm\\:ss\\.f", "mm\\:ss\\.ff", "m\\:ss\\.ff", "mm\\:ss\\.fff", "mm\\:ss", "m\\:ss" }, System.Globalization.CultureInfo.InvariantCulture).Ticks / 10000));
                         p++;
                         textline = textline.Substring(p);
                         ar(songapp, ref textline);
@@ -74,6 +75,7 @@ namespace LRC {
                 } catch { }
             }
             for (int i = 0; i < alltext.Length; i++) ar(song, ref alltext[i]);
+            song = song.OrderBy(s => s.tick).ToList();
             // The extra time stamps are merged in before the first later tick. A stamp later than
             // every line is dropped.
             foreach (var s in songapp)
@@ -85,7 +87,7 @@ namespace LRC {
             if (!ForMatted) {
                 // Adds an empty syllable 10 ms after each line, so every line is followed by a
                 // line break.
-                for (int i = 0; i < song.Count; i++) song.Insert(++i, new Syllable(song[i - 1].tick + 10, "", 0));
+                for (int i = 0; i < song.Count; i++) song.Insert(++i, new Syllable((int)Math.Min(song[i - 1].tick + 10L, int.MaxValue), "", 0));
             }
             var first = new Syllable(0);
             song.Insert(0, first);

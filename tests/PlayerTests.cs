@@ -42,8 +42,9 @@ namespace LRC.Tests {
                 Assert.Equal(new[] { 0, 4, 6, 10, 12, 16, 18, 24, 26 }, p.lyrics.song.Select(s => s.textpos));
                 Assert.Equal(p.GetTotalPlayTimeTicks(), p.lyrics.song.Last().ticknext);
             }
-            // An empty line adds no gaps, and a repeated start time moves 10 ms.
-            using (var p = new AudioPlayer(Make.Mp3(Path.Combine(dir, "b.mp3"), 30, "[00:01.00]a\n[00:01.00]b\n\n"))) {
+            // An empty line goes after every timed line and adds no gaps, and a repeated start time
+            // moves 10 ms.
+            using (var p = new AudioPlayer(Make.Mp3(Path.Combine(dir, "b.mp3"), 30, "[00:01.00]a\n\n[00:01.00]b\n"))) {
                 Assert.Equal("a b \r\n", p.lyrics.Text);
                 Assert.Equal(new[] { 0, 1000, 1010, int.MaxValue }, Ticks(p));
             }
