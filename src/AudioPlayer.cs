@@ -49,7 +49,7 @@ namespace LRC {
             file = filename;
             player.SetDataSource(file);
             player.Prepare();
-            player.Completion += Comleted;
+            player.Completion += Completed;
             try {
                 TagLib.File tagfile = null;
                 try {
@@ -81,7 +81,7 @@ namespace LRC {
         /// completeAction is called with no null check, so playback ending with no
         /// PlaybackCompletedToEnd subscriber throws here.
         /// </summary>
-        void Comleted(object sender, EventArgs e) {
+        void Completed(object sender, EventArgs e) {
             completeAction();
         }
 
