@@ -46,12 +46,12 @@ namespace LRC {
 
         public Lyrics(string filename) {
             List<Syllable> songapp = new List<Syllable>();
-            bool ForMatted = false;
+            bool formatted = false;
             string[] alltext = File.ReadAllLines(filename, MainActivity.Instance.GetEncoding());
             // Parses a line such as "[01:02.3][00:10.0]words". The first stamp is added to
             // songlist, and each further stamp recurses with the rest of the line and is added to
             // songapp.
-            void ar(List<Syllable> songlist, ref string textline) {
+            void ParseLine(List<Syllable> songlist, ref string textline) {
                 try {
                     int p = textline.IndexOf(']');
                     Syllable s;
@@ -65,16 +65,16 @@ namespace LRC {
                         s = new Syllable((int)(TimeSpan.ParseExact(textline.Substring(1, p - 1), new string[] { "m\\:ss\\.f", "mm\\:ss\\.f", "mm\\:ss\\.ff", "m\\:ss\\.ff", "mm\\:ss\\.fff", "mm\\:ss", "m\\:ss" }, System.Globalization.CultureInfo.InvariantCulture).Ticks / 10000));
                         p++;
                         textline = textline.Substring(p);
-                        ar(songapp, ref textline);
+                        ParseLine(songapp, ref textline);
                     }
                     s.text = textline;
                     // A single empty line marks the file as already having blank separators, and
                     // then no gap syllables are added.
-                    if (!ForMatted && textline == "") ForMatted = true;
+                    if (!formatted && textline == "") formatted = true;
                     songlist.Add(s);
                 } catch { }
             }
-            for (int i = 0; i < alltext.Length; i++) ar(song, ref alltext[i]);
+            for (int i = 0; i < alltext.Length; i++) ParseLine(song, ref alltext[i]);
             song = song.OrderBy(s => s.tick).ToList();
             // The extra time stamps are merged in before the first later tick. A stamp later than
             // every line is dropped.
@@ -84,7 +84,7 @@ namespace LRC {
                         song.Insert(j, s);
                         break;
                     }
-            if (!ForMatted) {
+            if (!formatted) {
                 // Adds an empty syllable 10 ms after each line, so every line is followed by a
                 // line break.
                 for (int i = 0; i < song.Count; i++) song.Insert(++i, new Syllable((int)Math.Min(song[i - 1].tick + 10L, int.MaxValue), "", 0));
