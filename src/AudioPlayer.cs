@@ -183,7 +183,7 @@ namespace LRC {
         }
 
         public TimeSpan PositionInTimeForTick(int tick) {
-            return new TimeSpan(tick * 10000L);
+            return new TimeSpan(tick * TimeSpan.TicksPerMillisecond);
         }
 
         public int GetDeltaTime() {
@@ -196,14 +196,14 @@ namespace LRC {
         public string GetTotalPlayTimeMilliseconds(string format = "m\\:ss\\.f") {
             // MediaPlayer durations are in milliseconds and one millisecond is 10000 TimeSpan
             // ticks, so 2500 ms formats as "0:02.5".
-            return new TimeSpan(player.Duration * 10000L).ToString(format);
+            return new TimeSpan(player.Duration * TimeSpan.TicksPerMillisecond).ToString(format);
         }
         public int GetTotalPlayTimeTicks() {
             return player.Duration;
         }
         public TimeSpan PositionInTime {
             get {
-                return new TimeSpan(player.CurrentPosition * 10000L);
+                return new TimeSpan(player.CurrentPosition * TimeSpan.TicksPerMillisecond);
             }
         }
 

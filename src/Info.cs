@@ -19,7 +19,7 @@ namespace LRC {
 
         public Info(Context context, RelativeLayout layout, string filename) : base(context) {
             try {
-                LayoutParameters = new FrameLayout.LayoutParams(-1, -1);
+                LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 SetBackgroundColor(Color.White);
                 tagfile = null;
                 try {
@@ -35,7 +35,7 @@ namespace LRC {
                 
                 // Margins are given in dp and converted to pixels, so they look the same on every
                 // screen density.
-                view.LayoutParameters = new FrameLayout.LayoutParams(-1, -1) {
+                view.LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) {
                     TopMargin = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 5, Resources.DisplayMetrics),
                     LeftMargin = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 10, Resources.DisplayMetrics),
                     RightMargin = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 10, Resources.DisplayMetrics),

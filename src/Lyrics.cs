@@ -62,7 +62,7 @@ namespace LRC {
                     } else {
                         // Dividing TimeSpan ticks by 10000 gives milliseconds, so "[01:02.3]"
                         // becomes 62300.
-                        s = new Syllable((int)(TimeSpan.ParseExact(textline.Substring(1, p - 1), new string[] { "m\\:ss\\.f", "mm\\:ss\\.f", "mm\\:ss\\.ff", "m\\:ss\\.ff", "mm\\:ss\\.fff", "mm\\:ss", "m\\:ss" }, System.Globalization.CultureInfo.InvariantCulture).Ticks / 10000));
+                        s = new Syllable((int)(TimeSpan.ParseExact(textline.Substring(1, p - 1), new string[] { "m\\:ss\\.f", "mm\\:ss\\.f", "mm\\:ss\\.ff", "m\\:ss\\.ff", "mm\\:ss\\.fff", "mm\\:ss", "m\\:ss" }, System.Globalization.CultureInfo.InvariantCulture).Ticks / TimeSpan.TicksPerMillisecond));
                         p++;
                         textline = textline.Substring(p);
                         ParseLine(songapp, ref textline);
