@@ -154,7 +154,7 @@ namespace LRC {
             await Task.Run(() => {
                 RunOnUiThread(() => {
                     // A directory row carries its full path in the Hint of its name view.
-                    MakeTable((string)((TextView)sender).Hint);
+                    MakeTable(((TextView)sender).Hint);
                     waitbutton.Visibility = ViewStates.Gone;
                 });
             });
