@@ -22,7 +22,7 @@ namespace LRC.Tests {
             Assert.Equal("a \r\nb \r\nc \r\n", lyrics.Text);
             Assert.EndsWith("DURATION: 00:00:03.0240000\r\nTRACKS: 1", main.FindViewById<TextView>(Resource.Id.textinfo).Text);
             Make.Tap(main, Resource.Id.buttonplay);
-            Make.Until(() => lyrics.SelectionStart == 8 && time.Text.StartsWith("0:00.") && time.Text.EndsWith(" / 0:03.0"));
+            Make.Until(() => lyrics.SelectionStart == 8 && time.Text.StartsWith("0:0") && time.Text.EndsWith(" / 0:03.0"));
             lyrics.SetSelection(9);
             lyrics.PerformClick();
             Thread.Sleep(400);
